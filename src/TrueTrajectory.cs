@@ -219,7 +219,7 @@ namespace TrueTrajectory
                     {
                         outlineObjs[i].SetActive(true);
                         outlineMeshes[i].text = displayText;
-                        outlineObjs[i].transform.position = labelObj.transform.position + offsets[i];
+                        outlineObjs[i].transform.position = labelObj.transform.position + labelObj.transform.rotation * offsets[i];
                         outlineObjs[i].transform.rotation = labelObj.transform.rotation;
                     }
                 }

@@ -25,6 +25,8 @@ namespace UnityEngine
 
         public static float Dot(Vector3 a, Vector3 b) => a.x * b.x + a.y * b.y + a.z * b.z;
         public static float Distance(Vector3 a, Vector3 b) => (a - b).magnitude;
+        public static Vector3 Cross(Vector3 a, Vector3 b) =>
+            new Vector3(a.y * b.z - a.z * b.y, a.z * b.x - a.x * b.z, a.x * b.y - a.y * b.x);
         public static Vector3 operator +(Vector3 a, Vector3 b) => new Vector3(a.x + b.x, a.y + b.y, a.z + b.z);
         public static Vector3 operator -(Vector3 a, Vector3 b) => new Vector3(a.x - b.x, a.y - b.y, a.z - b.z);
         public static Vector3 operator *(Vector3 a, float f) => new Vector3(a.x * f, a.y * f, a.z * f);
@@ -36,6 +38,14 @@ namespace UnityEngine
         public Vector3 forward;
 
         public static Quaternion LookRotation(Vector3 forward) => new Quaternion { forward = forward };
+
+        // Turns v from the axes of a rotation that faces forward with the world's up into world axes.
+        public static Vector3 operator *(Quaternion rotation, Vector3 v)
+        {
+            Vector3 forward = rotation.forward.normalized;
+            Vector3 right = Vector3.Cross(Vector3.up, forward).normalized;
+            return right * v.x + Vector3.Cross(forward, right) * v.y + forward * v.z;
+        }
     }
 
     public struct Color

@@ -114,12 +114,18 @@ public class TrueTrajectoryTests
         {
             Assert.True(Outline(i).activeSelf);
             Assert.Equal("Deer (3m)", Outline(i).GetComponent<TextMesh>().text);
-            Near(position + offsets[i], Outline(i).transform.position);
+            Near(position + Label.transform.rotation * offsets[i], Outline(i).transform.position);
         }
         // The marker now stands at the impact; its own collider must not catch the next frame's ray.
         Frame();
         Assert.Equal("Deer (3m)", text.text);
         Assert.True(Label.activeSelf);
+        // Aimed along x, the outline copies still shift within the label's plane, not toward the camera.
+        Player.m_localPlayer.m_aimDir = new Vector3(1, 0, 0);
+        Target(new Vector3(3, 1.6f, 0), "Deer");
+        Frame();
+        for (int i = 0; i < 4; i++)
+            Assert.Equal(0f, Vector3.Dot(Outline(i).transform.position - Label.transform.position, Label.transform.rotation.forward), 3);
     }
 
     [Theory]
