@@ -6,13 +6,11 @@ namespace BepInEx
     [AttributeUsage(AttributeTargets.Class)]
     public class BepInPlugin : Attribute
     {
-        public string GUID, Name, Version;
+        public string Name;
 
         public BepInPlugin(string guid, string name, string version)
         {
-            GUID = guid;
             Name = name;
-            Version = version;
         }
     }
 
